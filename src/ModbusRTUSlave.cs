@@ -80,7 +80,7 @@ namespace Serial_Wizard
 		// ProcessSlaveFrame, where CRC, state mutation and response generation happen.
 		void Run()
 		{
-			var receiver = new RtuReceiver(asSlave: true);
+			var receiver = new RtuReceiver(requests: true);
 			long observedGeneration = -1;
 			while (!disposed && !CancelSerialThreadRequest)
 			{

@@ -1,5 +1,4 @@
 using Serial_Wizard.Managers;
-using Serial_Wizard.ManagingWindows;
 using Serial_Wizard.Views.Modbus_RTU_Views;
 using System;
 using System.Diagnostics;

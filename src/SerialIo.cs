@@ -68,7 +68,7 @@ internal static class SerialIo
     internal static void Log(bool slave, string text, bool problem = false) => OnUi(() =>
     {
         ObservableCollection<MonitorMessageFormatter> messages = slave ? MonitorMessagesManagerSlavePage.Instance.Messages : MonitorMessagesManagerMasterPage.Instance.Messages;
-        messages.Add(new MonitorMessageFormatter(text, problem ? MonitorMessagesManagerMasterPage.MessageType.Problem : MonitorMessagesManagerMasterPage.MessageType.Normal));
+        messages.Add(new MonitorMessageFormatter(text, problem ? MonitorMessagesManagerMasterPage.MessageType.Error : MonitorMessagesManagerMasterPage.MessageType.Info));
         // Keeps each monitor list to at most 500 entries by dropping the oldest.
         while (messages.Count > 500)
             messages.RemoveAt(0);

@@ -183,6 +183,9 @@ namespace Serial_Wizard
         public readonly int[] dataBitItems = { 7, 8 };
         public readonly string[] paritySelections = { "None", "Odd", "Even" };
         public readonly string[] stopBitsSelections = { "1", "2", "1.5" };
+        public enum AvailableDataBitValues { dataBits_7, dataBits_8 }
+        public enum RTUParity { parity_none, parity_odd, parity_even }
+        public enum RTUStopBits { stopBits_one, stopBits_two, stopBits_one_and_half }
         public record SerialPortItem(string PortName, string PortDescription, bool IsBluetooth = false)
         {
             public override string ToString() =>

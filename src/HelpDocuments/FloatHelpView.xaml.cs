@@ -10,6 +10,10 @@ namespace Serial_Wizard.HelpDocuments
     /// </summary>
     public partial class FloatHelpView : Window
     {
+        public enum FloatHelpViewType { ContinuousFloatRegisters, ContinuousFloatRegistersHelp }
+
+        public FloatHelpView(FloatHelpViewType helpType) : this((int)helpType) { }
+
         /// <summary>
         /// HelpIndex 0 opens the float help page and 1 the register-pair page; any other value
         /// shows the unavailable message.

@@ -99,6 +99,8 @@ public sealed partial class MonitorMessageText : FrameworkElement
 
     private sealed partial class MonitorTextPeer : FrameworkElementAutomationPeer
     {
+        public MonitorTextPeer(MonitorMessageText owner) : base(owner) { }
+
         /// <summary>
         /// Screen readers get the unwrapped text.
         /// </summary>

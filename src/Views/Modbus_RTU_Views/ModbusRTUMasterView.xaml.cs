@@ -1,6 +1,5 @@
 using Serial_Wizard.Managers;
 using Serial_Wizard.UserControls;
-using Serial_Wizard.ViewModels;
 using Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews;
 using Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews.WriteMultipleCoilsFiles;
 using System;

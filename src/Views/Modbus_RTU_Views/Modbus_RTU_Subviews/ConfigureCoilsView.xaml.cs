@@ -37,12 +37,12 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
         {
             // The start address box passes false and the count box passes true, so the two boxes
             // filter typed text differently.
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: false);
+            ConfigurationRange.Preview(sender, e, count: false);
         }
 
         private void CoilCountTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: true);
+            ConfigurationRange.Preview(sender, e, count: true);
         }
 
        

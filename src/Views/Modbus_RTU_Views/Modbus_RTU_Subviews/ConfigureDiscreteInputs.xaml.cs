@@ -90,7 +90,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
         private void CoilCountTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: true);
+            ConfigurationRange.Preview(sender, e, count: true);
         }
 
         private bool IsMatch(string input)
@@ -101,7 +101,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
         private void CoilStartAddressTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: false);
+            ConfigurationRange.Preview(sender, e, count: false);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
         {
             // The start address passes false and the count passes true, so the two boxes accept
             // different typed characters.
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: false);
+            ConfigurationRange.Preview(sender, e, count: false);
         }
 
         private bool IsMatch(string input)
@@ -54,7 +54,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
         private void registerCountTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: true);
+            ConfigurationRange.Preview(sender, e, count: true);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

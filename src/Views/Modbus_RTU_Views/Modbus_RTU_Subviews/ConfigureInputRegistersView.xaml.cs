@@ -99,7 +99,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
         private void RegisterStartAddressTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: false);
+            ConfigurationRange.Preview(sender, e, count: false);
         }
 
         private bool IsMatch(string input)
@@ -109,7 +109,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
         private void registerCountTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            ConfigurationRange.Preview(sender, e, allowDigitsOnly: true);
+            ConfigurationRange.Preview(sender, e, count: true);
         }
 
         private void Window_Closing_1(object sender, System.ComponentModel.CancelEventArgs e)

@@ -1,7 +1,6 @@
 using Serial_Wizard.DataClasses;
 using Serial_Wizard.HelpDocuments;
 using Serial_Wizard.Managers;
-using Serial_Wizard.SerialPortManagement;
 using Serial_Wizard.UserControls;
 using System;
 using System.Collections.Generic;
