@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
@@ -75,6 +76,69 @@ namespace Serial_Wizard
 				}
 			else
 				RegisterProjection.Apply(request[1] is 3 ? watch.HoldingRegisters : watch.InputRegisters, request[1] is 3 ? watch.floatsHoldingRegisters : watch.floatsInputRegisters, Enumerable.Range(0, quantity).ToDictionary(i => (ushort)(start + i), i => RtuProtocol.Word(reply, 3 + i * 2)));
+		}
+		// This worker owns the master port: it sends one queued request at a time and hands
+		// every complete reply to ProcessMasterFrame, or drops the request after its timeout.
+		void Run()
+		{
+			var receiver = new RtuReceiver(requests: false);
+			var manager = SerialManager.GetInstance();
+			var context = new MasterReceiveContext { manager = manager, deadline = new Stopwatch(), state = MasterStateManager.GetInstance() };
+			void Drop()
+			{
+				context.pending = null;
+				context.deadline.Reset();
+				context.state.State = MasterStateManager.State_t.IDLE;
+			}
+			while (!CancelSerialThreadRequest)
+			{
+				var activePort = manager.MasterSerialPort;
+				var current = manager.MasterPortGeneration;
+				if (current != context.generation)
+				{
+					// A reply on a new port can never answer a request sent on the old one.
+					receiver.Clear();
+					Drop();
+					context.generation = current;
+				}
+				try
+				{
+					if (activePort == null || !activePort.IsOpen) { Thread.Sleep(25); continue; }
+					foreach (var frame in receiver.Observe(SerialIo.ReadAvailable(activePort), Environment.TickCount64, SerialIo.HostIdleMilliseconds(activePort)))
+						ProcessMasterFrame(activePort, context, frame);
+					// Checked after receiving, so a reply that completes in this pass wins.
+					if (context.pending != null && context.deadline.ElapsedMilliseconds >= activePort.ReadTimeout)
+					{
+						SerialIo.Log(false, "No reply within " + activePort.ReadTimeout + " ms; request discarded => " + context.pending.ToHexString(), true);
+						Drop();
+						receiver.Clear();
+					}
+					if (context.pending == null && TakeNext() is { } request)
+					{
+						// Bytes left from an earlier reply must not join the reply to this request.
+						receiver.Clear();
+						activePort.Write(request, 0, request.Length);
+						SerialIo.Log(false, "Sent => " + request.ToHexString());
+						context.pending = request;
+						context.state.State = MasterStateManager.State_t.WAITING_FOR_RESPONSE;
+						context.deadline.Restart();
+					}
+				}
+				catch (Exception ex) when (ex is IOException or InvalidOperationException or TimeoutException or UnauthorizedAccessException)
+				{
+					receiver.Clear();
+					Drop();
+					// Only a port that is still current is released; one swapped in meanwhile is left
+					// alone. The view's timer then shows Disconnected and stops auto send.
+					if (current == manager.MasterPortGeneration && activePort == manager.MasterSerialPort)
+					{
+						manager.MasterSerialPort = null;
+						activePort.Dispose();
+						SerialIo.Log(false, "Serial communication failed. Reconnect the selected port to resume sending.", true);
+					}
+				}
+				Thread.Sleep(SerialIo.PollMilliseconds);
+			}
 		}
 		/// <summary>State of the outstanding request shared by the receive loop and frame handling.</summary>
 		sealed class MasterReceiveContext
