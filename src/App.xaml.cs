@@ -1,4 +1,6 @@
 using System.Windows;
+using Serial_Wizard.HelpDocuments;
+using Serial_Wizard.Properties;
 
 namespace Serial_Wizard
 {
@@ -10,6 +12,23 @@ namespace Serial_Wizard
         {
             // Created before base.OnStartup so it already exists when Startup handlers run.
             nativeWindows = new NativeWindowPolicy(Dispatcher);
+            if (!Settings.Default.EULAAccepted)
+            {
+                // The agreement is the only window so far; closing it must not end the program
+                // before the start window opens.
+                ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                // EULAView closes itself when its file is missing, and a closed window cannot be
+                // shown: that ends the program as a refusal does.
+                try { new EULAView().ShowDialog(); }
+                catch (InvalidOperationException) { }
+                ShutdownMode = ShutdownMode.OnLastWindowClose;
+                if (!Settings.Default.EULAAccepted)
+                {
+                    StartupUri = null;
+                    Shutdown();
+                    return;
+                }
+            }
             base.OnStartup(e);
         }
 

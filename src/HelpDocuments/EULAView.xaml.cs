@@ -16,15 +16,23 @@ namespace Serial_Wizard.HelpDocuments
         public EULAView()
         {
             InitializeComponent();
-            // Reads the agreement from a fixed subfolder of the user's roaming application data.
+            // Reads the agreement from a fixed subfolder of the user's roaming application data, or
+            // else from the copy installed with the program.
             string filePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Modbus RTU Maestro\\EULA.rtf";
             DisplayRtfFile(filePath);
         }
 
         private void DisplayRtfFile(string filePath)
         {
-            // If the file is missing, the path is reported and the window is closed without
-            // loading anything.
+            // If the file is missing from application data, the same file name is tried in a
+            // HelpDocuments folder beside the executable.
+            if (!File.Exists(filePath))
+            {
+                filePath = Path.Combine(AppContext.BaseDirectory, "HelpDocuments", Path.GetFileName(filePath));
+            }
+
+            // If the file is missing there too, the path is reported and the window is closed
+            // without loading anything.
             if (!File.Exists(filePath))
             {
                 EnglishMessageBox.Show(this, $"File not found: {filePath}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
