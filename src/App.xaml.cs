@@ -24,7 +24,8 @@ namespace Serial_Wizard
                 ShutdownMode = ShutdownMode.OnLastWindowClose;
                 if (!Settings.Default.EULAAccepted)
                 {
-                    StartupUri = null;
+                    // StartupUri would still open the start window before the shutdown runs.
+                    Navigating += (_, navigation) => navigation.Cancel = true;
                     Shutdown();
                     return;
                 }

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Windows;
 using System.Windows.Data;
 
 namespace Serial_Wizard.UserControls;
@@ -11,8 +12,8 @@ public sealed class HexWordConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
         ((int)value).ToString("X4", CultureInfo.InvariantCulture);
 
-    // Text that is not hex throws, which the binding shows as a validation error, leaving the
-    // register as it was.
+    // Text that is not hex gives no value, which the binding shows as a conversion error, leaving
+    // the register as it was.
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
-        int.Parse((string)value, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
+        int.TryParse(value as string, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var word) ? word : DependencyProperty.UnsetValue;
 }
