@@ -84,12 +84,6 @@ namespace Serial_Wizard
 			var receiver = new RtuReceiver(requests: false);
 			var manager = SerialManager.GetInstance();
 			var context = new MasterReceiveContext { manager = manager, deadline = new Stopwatch(), state = MasterStateManager.GetInstance() };
-			void Drop()
-			{
-				context.pending = null;
-				context.deadline.Reset();
-				context.state.State = MasterStateManager.State_t.IDLE;
-			}
 			while (!CancelSerialThreadRequest)
 			{
 				var activePort = manager.MasterSerialPort;
@@ -98,7 +92,7 @@ namespace Serial_Wizard
 				{
 					// A reply on a new port can never answer a request sent on the old one.
 					receiver.Clear();
-					Drop();
+					context.Drop();
 					context.generation = current;
 				}
 				try
@@ -110,7 +104,7 @@ namespace Serial_Wizard
 					if (context.pending != null && context.deadline.ElapsedMilliseconds >= activePort.ReadTimeout)
 					{
 						SerialIo.Log(false, "No reply within " + activePort.ReadTimeout + " ms; request discarded => " + context.pending.ToHexString(), true);
-						Drop();
+						context.Drop();
 						receiver.Clear();
 					}
 					if (context.pending == null && TakeNext() is { } request)
@@ -127,7 +121,7 @@ namespace Serial_Wizard
 				catch (Exception ex) when (ex is IOException or InvalidOperationException or TimeoutException or UnauthorizedAccessException)
 				{
 					receiver.Clear();
-					Drop();
+					context.Drop();
 					// Only a port that is still current is released; one swapped in meanwhile is left
 					// alone. The view's timer then shows Disconnected and stops auto send.
 					if (current == manager.MasterPortGeneration && activePort == manager.MasterSerialPort)
@@ -148,6 +142,13 @@ namespace Serial_Wizard
 			public SerialManager manager;
 			public Stopwatch deadline;
 			public MasterStateManager state;
+			/// <summary>Forgets the outstanding request, so the next one may be sent.</summary>
+			public void Drop()
+			{
+				pending = null;
+				deadline.Reset();
+				state.State = MasterStateManager.State_t.IDLE;
+			}
 		}
 		/// <summary>
 		/// Complete CRC validation and request matching. The port and generation captured
@@ -171,9 +172,7 @@ namespace Serial_Wizard
 				}
 			});
 			// These resets run on the serial thread without waiting for the UI callback above.
-			context.pending = null;
-			context.deadline.Reset();
-			context.state.State = MasterStateManager.State_t.IDLE;
+			context.Drop();
 		}
 	}
 }
