@@ -79,6 +79,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 timer.Stop();
                 autosendTimer.Stop();
                 spawnedWatchWindowsTracker.SpawnableItemsListChanged -= SpawnedWatchWindowsTracker_SpawnableItemsListChanged;
+                attachedWatchWindowsTabControl.ItemsSource = null;
                 // The static instance is cleared only if it still points at this window, so a
                 // newer window that registered itself is not wiped.
                 if (ReferenceEquals(modbusRTUMasterViewInstance, this))
