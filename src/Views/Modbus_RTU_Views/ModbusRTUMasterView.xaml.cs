@@ -711,23 +711,22 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
             /// 
             if (autoSendListview.SelectedItems.Count == 0)
                 return;
+            // The selection moves as a whole: items are taken in list order, top first, and
+            // nothing moves when a selected item is already first.
+            var selectedItems = autoSendListview.SelectedItems.Cast<AutosendItemData>().OrderBy(item => autoSendManager.AutosendItemsCollection.IndexOf(item)).ToList();
+            if (autoSendManager.AutosendItemsCollection.IndexOf(selectedItems[0]) == 0)
+                return;
             // Starts the two-second pause that holds back auto-scroll after a move. Timer_Tick
             // ends the pause once more than 2000 ms have passed.
             autoSendManager.stopwatch.Restart();
             autoSendManager.stopWatcCounting = true;
             ///
 
-            foreach (AutosendItemData item in autoSendListview.SelectedItems)
+            foreach (AutosendItemData item in selectedItems)
             {
                 int currentIndex = autoSendManager.AutosendItemsCollection.IndexOf(item);
-
-                // An item at index 0 stays put. Each other selected item moves up one place, in
-                // the order SelectedItems lists them.
-                if (currentIndex > 0) // Ensure it's not already at the top
-                {
-                    autoSendManager.AutosendItemsCollection.Move(currentIndex, currentIndex - 1);
-                    autoSendListview.ScrollIntoView(autoSendListview.SelectedItems[0]);
-                }
+                autoSendManager.AutosendItemsCollection.Move(currentIndex, currentIndex - 1);
+                autoSendListview.ScrollIntoView(autoSendListview.SelectedItems[0]);
             }
         }
 
@@ -774,24 +773,20 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
 
             if (autoSendListview.SelectedItems.Count == 0)
                 return;
-            // Nothing moves if the last entry in SelectedItems already sits at the bottom of the
-            // list.
-            if (autoSendListview.Items.IndexOf(autoSendListview.SelectedItems[autoSendListview.SelectedItems.Count - 1]) == autoSendListview.Items.Count - 1)
+            // The selection moves as a whole: items are taken in list order, bottom first, and
+            // nothing moves when a selected item already sits at the bottom of the list.
+            var selectedItems = autoSendListview.SelectedItems.Cast<AutosendItemData>().OrderByDescending(item => autoSendManager.AutosendItemsCollection.IndexOf(item)).ToList();
+            if (autoSendManager.AutosendItemsCollection.IndexOf(selectedItems[0]) == autoSendManager.AutosendItemsCollection.Count - 1)
             {
                 return;
             }
             autoSendManager.stopwatch.Restart();
             autoSendManager.stopWatcCounting = true;
-            foreach (AutosendItemData item in autoSendListview.SelectedItems)
+            foreach (AutosendItemData item in selectedItems)
             {
                 int currentIndex = autoSendManager.AutosendItemsCollection.IndexOf(item);
-
-                // The last item cannot move further down, so it is skipped.
-                if (currentIndex < autoSendManager.AutosendItemsCollection.Count - 1) // Ensure it's not the last item
-                {
-                    autoSendManager.AutosendItemsCollection.Move(currentIndex, currentIndex + 1);
-                    autoSendListview.ScrollIntoView(autoSendListview.SelectedItems[0]);
-                }
+                autoSendManager.AutosendItemsCollection.Move(currentIndex, currentIndex + 1);
+                autoSendListview.ScrollIntoView(autoSendListview.SelectedItems[0]);
             }
         }
 
