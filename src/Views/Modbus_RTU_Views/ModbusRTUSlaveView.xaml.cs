@@ -357,17 +357,17 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 {
                     if (modbusRTUSlave.coils.FirstOrDefault(x => x.data.DataAddress == i) == null)
                     {
-                        // The list index is used as an address position. Addresses past the
-                        // current count are appended. Smaller ones are inserted at the index equal
-                        // to the address. For example, with coils 0 and 1 present, adding start 5
-                        // count 2 appends 5 and 6 in order.
-                        if (i >= modbusRTUSlave.coils.Count)
+                        // The list stays in address order: a coil goes in before the first coil with
+                        // a higher address, or at the end. For example, with coils 10 and 11
+                        // present, adding start 1 count 2 puts 1 and 2 before 10.
+                        int index = modbusRTUSlave.coils.TakeWhile(x => x.data.DataAddress < i).Count();
+                        if (index >= modbusRTUSlave.coils.Count)
                         {
                             modbusRTUSlave.coils.Add(new BitDataView(new BitRegisterDataHolder() { CoilNumber = i + 1, DataAddress = (ushort)(i) }, true, BitDataView.BitType.Coil));
                         }
                         else
                         {
-                            modbusRTUSlave.coils.Insert(i, new BitDataView(new BitRegisterDataHolder() { CoilNumber = i + 1, DataAddress = (ushort)(i) }, true, BitDataView.BitType.Coil));
+                            modbusRTUSlave.coils.Insert(index, new BitDataView(new BitRegisterDataHolder() { CoilNumber = i + 1, DataAddress = (ushort)(i) }, true, BitDataView.BitType.Coil));
                         }
                     }
                 }
@@ -565,13 +565,14 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 {
                     if (modbusRTUSlave.discreteInputs.FirstOrDefault(x => x.data.DataAddress == i) == null)
                     {
-                        if (i >= modbusRTUSlave.discreteInputs.Count)
+                        int index = modbusRTUSlave.discreteInputs.TakeWhile(x => x.data.DataAddress < i).Count();
+                        if (index >= modbusRTUSlave.discreteInputs.Count)
                         {
                             modbusRTUSlave.discreteInputs.Add(new BitDataView(new BitRegisterDataHolder() { CoilNumber = i + 1, DataAddress = (ushort)(i) }, true, BitDataView.BitType.DiscreteInput));
                         }
                         else
                         {
-                            modbusRTUSlave.discreteInputs.Insert(i, new BitDataView(new BitRegisterDataHolder() { CoilNumber = i + 1, DataAddress = (ushort)(i) }, true, BitDataView.BitType.DiscreteInput));
+                            modbusRTUSlave.discreteInputs.Insert(index, new BitDataView(new BitRegisterDataHolder() { CoilNumber = i + 1, DataAddress = (ushort)(i) }, true, BitDataView.BitType.DiscreteInput));
                         }
                     }
                 }
@@ -635,7 +636,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
 
         /// <summary>
         /// Adds input registers for each missing address in the range. New registers start with
-        /// IsFloat false. The insert position follows the same index-equals-address rule as coils.
+        /// IsFloat false. They are inserted in address order, as coils are.
         /// </summary>
         private void ConfigureInputRegistersView_configureInputRegistersEventHandler(object? sender, ConfigureInputRegistersEventArgs e)
         {
@@ -645,13 +646,14 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 {
                     if (modbusRTUSlave.inputRegisters.FirstOrDefault(x => x.data.DataAddress == i) == null)
                     {
-                        if (i >= modbusRTUSlave.inputRegisters.Count)
+                        int index = modbusRTUSlave.inputRegisters.TakeWhile(x => x.data.DataAddress < i).Count();
+                        if (index >= modbusRTUSlave.inputRegisters.Count)
                         {
                             modbusRTUSlave.inputRegisters.Add(new HoldingRegisterItemView(new UshortRegisterDataHolder() { RegisterNumber = i + 1, DataAddress = (ushort)(i) }, false, HoldingRegisterItemView.RegisterType.InputRegister));
                         }
                         else
                         {
-                            modbusRTUSlave.inputRegisters.Insert(i, new HoldingRegisterItemView(new UshortRegisterDataHolder() { RegisterNumber = i + 1, DataAddress = (ushort)(i) }, false, HoldingRegisterItemView.RegisterType.InputRegister));
+                            modbusRTUSlave.inputRegisters.Insert(index, new HoldingRegisterItemView(new UshortRegisterDataHolder() { RegisterNumber = i + 1, DataAddress = (ushort)(i) }, false, HoldingRegisterItemView.RegisterType.InputRegister));
                         }
                     }
                 }
@@ -691,6 +693,14 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 foreach (var register in SelectedRegisters)
                 {
                     modbusRTUSlave.inputRegisters.Remove(register);
+                    // A float pair that loses a register goes too, and its other register is
+                    // released, so no pair is left pointing at a deleted register.
+                    foreach (var pair in modbusRTUSlave.floatInputRegisters.Where(x => x.data.Register1 == register.data || x.data.Register2 == register.data).ToList())
+                    {
+                        modbusRTUSlave.floatInputRegisters.Remove(pair);
+                        pair.data.Register1.IsFloat = false;
+                        pair.data.Register2.IsFloat = false;
+                    }
                 }
             }
         }
@@ -726,13 +736,14 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 {
                     if (modbusRTUSlave.holdingRegisters.FirstOrDefault(x => x.data.DataAddress == i) == null)
                     {
-                        if (i >= modbusRTUSlave.holdingRegisters.Count)
+                        int index = modbusRTUSlave.holdingRegisters.TakeWhile(x => x.data.DataAddress < i).Count();
+                        if (index >= modbusRTUSlave.holdingRegisters.Count)
                         {
                             modbusRTUSlave.holdingRegisters.Add(new HoldingRegisterItemView( new UshortRegisterDataHolder() { RegisterNumber = i + 1, DataAddress = (ushort)(i) }, false, HoldingRegisterItemView.RegisterType.HoldingRegister));
                         }
                         else
                         {
-                            modbusRTUSlave.holdingRegisters.Insert(i, new HoldingRegisterItemView(new UshortRegisterDataHolder() { RegisterNumber = i + 1, DataAddress = (ushort)(i) }, false, HoldingRegisterItemView.RegisterType.HoldingRegister));
+                            modbusRTUSlave.holdingRegisters.Insert(index, new HoldingRegisterItemView(new UshortRegisterDataHolder() { RegisterNumber = i + 1, DataAddress = (ushort)(i) }, false, HoldingRegisterItemView.RegisterType.HoldingRegister));
                         }
                     }
                 }
@@ -769,6 +780,14 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 foreach (var register in SelectedRegisters)
                 {
                     modbusRTUSlave.holdingRegisters.Remove(register);
+                    // A float pair that loses a register goes too, and its other register is
+                    // released, so no pair is left pointing at a deleted register.
+                    foreach (var pair in modbusRTUSlave.floatHoldingRegisters.Where(x => x.data.Register1 == register.data || x.data.Register2 == register.data).ToList())
+                    {
+                        modbusRTUSlave.floatHoldingRegisters.Remove(pair);
+                        pair.data.Register1.IsFloat = false;
+                        pair.data.Register2.IsFloat = false;
+                    }
                 }
             }
         }
