@@ -116,10 +116,10 @@ namespace Serial_Wizard.UserControls
                 return;
 
             int val;
-            // Tests the current text with the new character appended. A keystroke that would make
-            // the text non-numeric or push it past 20000 is rejected, and a leading '-' never
-            // parses on its own.
-            if(!int.TryParse(textbox.Text + e.Text, out val))
+            // Tests the text as it would read after the keystroke replaces the selection at the
+            // caret. A keystroke that would make the text non-numeric or push it past 20000 is
+            // rejected, and a leading '-' never parses on its own.
+            if(!int.TryParse(textbox.Text.Remove(textbox.SelectionStart, textbox.SelectionLength).Insert(textbox.SelectionStart, e.Text), out val))
             {
                 e.Handled = true;
                 return;
