@@ -534,6 +534,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
 
         private void addDiscreteOutputCoilsButton_Click(object sender, RoutedEventArgs e)
         {
+            configureDiscreteOutputCoils ??= new();
             configureDiscreteOutputCoils.Owner = this;
             configureDiscreteOutputCoils.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             EntryWindowPolicy.ShowOnCaller(configureDiscreteOutputCoils, this);
