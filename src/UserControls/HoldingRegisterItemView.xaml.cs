@@ -125,7 +125,8 @@ public partial class HoldingRegisterItemView : UserControl
         try
         {
             // Parses the resulting text as hex. Overflow past int throws and is rejected, and a
-            // result above 0xFFFF is rejected below.
+            // negative result (eight digits with the top bit set) or one above 0xFFFF is rejected
+            // below.
             res = int.TryParse(int.Parse(text, NumberStyles.HexNumber).ToString(), out val);
         }
         catch (Exception)
@@ -139,7 +140,7 @@ public partial class HoldingRegisterItemView : UserControl
         }
         else
         {
-            if (val > 65535)
+            if (val is < 0 or > 65535)
             {
                 e.Handled = true;
                 return;

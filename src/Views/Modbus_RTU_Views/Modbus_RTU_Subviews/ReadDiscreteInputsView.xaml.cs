@@ -96,7 +96,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
             if (!is_hex)
             { e.Handled = true; return; }
-            if (the_number > 65535)
+            if (the_number is < 0 or > 65535)
             { e.Handled = true; return; }
 
             e.Handled = !IsMatchHex(e.Text);

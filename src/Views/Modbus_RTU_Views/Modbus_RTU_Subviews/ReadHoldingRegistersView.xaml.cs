@@ -172,7 +172,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             }
 
             // Validate the new value
-            if (newValue > ushort.MaxValue)
+            if (newValue is < 0 or > ushort.MaxValue)
             {
                 e.Handled = true; // Prevent input if it exceeds the valid range
             }

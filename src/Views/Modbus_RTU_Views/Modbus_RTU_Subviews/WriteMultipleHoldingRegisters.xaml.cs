@@ -184,7 +184,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
                 return;
             }
 
-            if (newValue > 65535)
+            if (newValue is < 0 or > 65535)
             {
                 e.Handled = true;
                 return;

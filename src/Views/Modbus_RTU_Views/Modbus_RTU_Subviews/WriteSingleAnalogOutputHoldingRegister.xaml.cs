@@ -139,7 +139,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             }
             if (success)
             {
-                if (value > 65535)
+                if (value is < 0 or > 65535)
                 {
                     e.Handled = true;
                     return;
