@@ -455,8 +455,9 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
                             swappedBytes[2] = floatBytes[2];
                             swappedBytes[3] = floatBytes[3];
                             break;
-                        // Mixed order keeps the high byte first inside each register but sends the
-                        // low 16-bit word first. Example: 1.0f (3F800000) goes out as 00 00 3F 80.
+                        // Mixed order (BADC) swaps the bytes inside each register and keeps the
+                        // register order, as FloatWireCodec does for the slave and the watch
+                        // windows. Example: 1.0f (3F800000) goes out as 80 3F 00 00.
                         case EndiannnessDataHolder.ByteOrder.MixedEndian:
                             swappedBytes[0] = floatBytes[2];
                             swappedBytes[1] = floatBytes[3];
