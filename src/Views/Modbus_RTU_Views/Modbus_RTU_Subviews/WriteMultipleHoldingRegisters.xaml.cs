@@ -137,8 +137,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             if (!(sender is TextBox textBox))
                 return;
 
-            // Check if the new text, when added, would make the value exceed 65535
-            if (!int.TryParse(textBox.Text + e.Text, out int newValue))
+            // Check if the new text, replacing the selection at the caret, would make the value exceed 65535
+            if (!int.TryParse(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text), out int newValue))
             {
                 e.Handled = true;
                 return;
@@ -156,7 +156,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             if (!(sender is TextBox textBox))
                 return;
 
-            string inputValue = textBox.Text + e.Text;
+            string inputValue = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text);
             if (inputValue.Length == 0)
             {
                 e.Handled = true;
