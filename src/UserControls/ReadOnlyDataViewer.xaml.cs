@@ -66,10 +66,10 @@ namespace Serial_Wizard.UserControls
         /// </summary>
         private void addDiscreteInputsButton_Click(object sender, RoutedEventArgs e)
         {
-            ConfigureDiscreteInputs ANotSimpleHelperClassAtAll = new();
+            ConfigureDiscreteInputs configureDiscreteInputsView = new();
 
-            ANotSimpleHelperClassAtAll.ConfigureDiscreteInputssEvent += ConfigureDiscreteInputssInstance_ConfigureDiscreteOutputCoilsEvent;
-            EntryWindowPolicy.ShowOnCaller(ANotSimpleHelperClassAtAll, this);
+            configureDiscreteInputsView.ConfigureDiscreteInputssEvent += ConfigureDiscreteInputssInstance_ConfigureDiscreteOutputCoilsEvent;
+            EntryWindowPolicy.ShowOnCaller(configureDiscreteInputsView, this);
         }
 
         /// <summary>
@@ -125,10 +125,10 @@ namespace Serial_Wizard.UserControls
         /// </summary>
         private void addCoilsButton_Click(object sender, RoutedEventArgs e)
         {
-            ConfigureCoilsView ANotSimpleHelperClassAtAll = new();
+            ConfigureCoilsView configureCoilsView = new();
 
-            ANotSimpleHelperClassAtAll.ConfigureCoilsEvent += ConfigureCoilsInstance_ConfigureCoilsEvent;
-            EntryWindowPolicy.ShowOnCaller(ANotSimpleHelperClassAtAll, this);
+            configureCoilsView.ConfigureCoilsEvent += ConfigureCoilsInstance_ConfigureCoilsEvent;
+            EntryWindowPolicy.ShowOnCaller(configureCoilsView, this);
         }
         #endregion
 
@@ -141,10 +141,10 @@ namespace Serial_Wizard.UserControls
         /// </summary>
         private void addInputRegistersButton_Click(object sender, RoutedEventArgs e)
         {
-            ConfigureInputRegistersView ANotSimpleHelperClassAtAll = new();
+            ConfigureInputRegistersView configureInputRegistersView = new();
 
-            ANotSimpleHelperClassAtAll.configureInputRegistersEventHandler += ConfigureInputRegistersInstance_configureInputRegistersEventHandler;
-            EntryWindowPolicy.ShowOnCaller(ANotSimpleHelperClassAtAll, this);
+            configureInputRegistersView.configureInputRegistersEventHandler += ConfigureInputRegistersInstance_configureInputRegistersEventHandler;
+            EntryWindowPolicy.ShowOnCaller(configureInputRegistersView, this);
         }
 
         /// <summary>
@@ -405,10 +405,10 @@ namespace Serial_Wizard.UserControls
         /// </summary>
         private void addHoldingRegistersButton_Click(object sender, RoutedEventArgs e)
         {
-            ConfigureHoldingRegistersView ANotSimpleHelperClassAtAll = new();
+            ConfigureHoldingRegistersView configureHoldingRegistersView = new();
 
-            ANotSimpleHelperClassAtAll.configureHoldingRegistersEvent += ConfigureHoldingRegistersInstance_configureHoldingRegistersEventHandler;
-            EntryWindowPolicy.ShowOnCaller(ANotSimpleHelperClassAtAll, this);
+            configureHoldingRegistersView.configureHoldingRegistersEvent += ConfigureHoldingRegistersInstance_configureHoldingRegistersEventHandler;
+            EntryWindowPolicy.ShowOnCaller(configureHoldingRegistersView, this);
         }
 
         /// <summary>

@@ -719,9 +719,9 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
 
         private void addHoldingRegisterButton_Click(object sender, RoutedEventArgs e)
         {
-            ConfigureHoldingRegistersView addHoldingButtonView = new();
-            addHoldingButtonView.configureHoldingRegistersEvent += ConfigureHoldingRegistersView_configureHoldingRegistersEvent;
-            EntryWindowPolicy.ShowOnCaller(addHoldingButtonView, this);
+            ConfigureHoldingRegistersView addHoldingRegistersView = new();
+            addHoldingRegistersView.configureHoldingRegistersEvent += ConfigureHoldingRegistersView_configureHoldingRegistersEvent;
+            EntryWindowPolicy.ShowOnCaller(addHoldingRegistersView, this);
         }
 
         /// <summary>
