@@ -76,11 +76,11 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             if (sender is not TextBox target) { return; }
             // Builds the text as it would read after this keystroke, replacing any selected text,
             // so the range check sees the final value.
-            string ReturnValue = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
+            string newText = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
 
             // Verify value is within the range  
             int value;
-            if (!int.TryParse(ReturnValue, out value))
+            if (!int.TryParse(newText, out value))
             { e.Handled = true; return; }
             // Start addresses above 65535 are refused because they are sent as a two-byte field.
             if (value > 65535)
@@ -111,16 +111,16 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
         private void hexTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             if (sender is not TextBox target) { return; }
-            string ReturnValue = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
+            string newText = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
 
-            if (ReturnValue.Length == 0) { e.Handled = true; return; }
+            if (newText.Length == 0) { e.Handled = true; return; }
             int the_number = 0;
             bool is_hex;
             try
             {
                 // Parsing as hex then re-parsing the decimal string gives the numeric value; for
                 // example "FFFF" gives 65535 and "10000" gives 65536, which is refused below.
-                is_hex = int.TryParse((int.Parse(ReturnValue, System.Globalization.NumberStyles.HexNumber)).ToString(), out the_number);
+                is_hex = int.TryParse((int.Parse(newText, System.Globalization.NumberStyles.HexNumber)).ToString(), out the_number);
             }
             catch (Exception ex)
             {
@@ -146,18 +146,16 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             List<byte> message = new List<byte>();
             // Slave Address
             byte slaveAddress = Convert.ToByte(slaveAddressComboBox.Text);
-            // Despite its name this holds the start address, and shiftCode holds the register
-            // count.
-            ushort functionCode = Convert.ToUInt16(readAnalogInputRegistersViewModel.StartAddress);
-            ushort shiftCode = Convert.ToUInt16(readAnalogInputRegistersViewModel.RegisterCount);
+            ushort startAddress = Convert.ToUInt16(readAnalogInputRegistersViewModel.StartAddress);
+            ushort registerCount = Convert.ToUInt16(readAnalogInputRegistersViewModel.RegisterCount);
             message.Add(slaveAddress);
 
             // Function code 4 reads input registers.
             message.Add(Convert.ToByte(4));
             // BitConverter gives little-endian bytes on the platforms .NET targets, so they are
             // reversed to put the high byte first; start 256 becomes 01 00.
-            message.AddRange(BitConverter.GetBytes(functionCode).Reverse());
-            message.AddRange(BitConverter.GetBytes(shiftCode).Reverse());
+            message.AddRange(BitConverter.GetBytes(startAddress).Reverse());
+            message.AddRange(BitConverter.GetBytes(registerCount).Reverse());
             ushort CRC = Utils.CalculateModbusRTUCRC(message.ToArray());
             // The CRC is appended without reversal, low byte first, and covers every byte added
             // before it.
@@ -184,13 +182,13 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             List<byte> message = new List<byte>();
             // Slave Address
             byte slaveAddress = Convert.ToByte(slaveAddressComboBox.Text);
-            ushort functionCode = Convert.ToUInt16(readAnalogInputRegistersViewModel.StartAddress);
-            ushort shiftCode = Convert.ToUInt16(readAnalogInputRegistersViewModel.RegisterCount);
+            ushort startAddress = Convert.ToUInt16(readAnalogInputRegistersViewModel.StartAddress);
+            ushort registerCount = Convert.ToUInt16(readAnalogInputRegistersViewModel.RegisterCount);
             message.Add(slaveAddress);
 
             message.Add(Convert.ToByte(4));
-            message.AddRange(BitConverter.GetBytes(functionCode).Reverse());
-            message.AddRange(BitConverter.GetBytes(shiftCode).Reverse());
+            message.AddRange(BitConverter.GetBytes(startAddress).Reverse());
+            message.AddRange(BitConverter.GetBytes(registerCount).Reverse());
             ushort CRC = Utils.CalculateModbusRTUCRC(message.ToArray());
             message.AddRange(BitConverter.GetBytes(CRC));
             // The label and slave address are stored alongside the raw frame so the list can show

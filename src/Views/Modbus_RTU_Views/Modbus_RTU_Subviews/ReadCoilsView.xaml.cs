@@ -73,11 +73,11 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             if (sender is not TextBox target) { return; }
             // Builds the text as it would read after this keystroke, so pasting over a selection
             // is checked as a whole.
-            string ReturnValue = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
+            string newText = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
 
             // Verify value is within the range  
             int value;
-            if (!int.TryParse(ReturnValue, out value))
+            if (!int.TryParse(newText, out value))
             { e.Handled = true; return; }
             if (value > 65535)
             { e.Handled = true; return; }
@@ -107,16 +107,16 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
         private void hexTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             if (sender is not TextBox target) { return; }
-            string ReturnValue = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
+            string newText = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
 
-            if (ReturnValue.Length == 0) { e.Handled = true; return; }
+            if (newText.Length == 0) { e.Handled = true; return; }
             int the_number = 0;
             bool is_hex;
             try
             {
                 // Hex text is converted to an int and back through a decimal string; text that
                 // cannot be parsed throws and is treated as not hex.
-                is_hex = int.TryParse((int.Parse(ReturnValue, System.Globalization.NumberStyles.HexNumber)).ToString(), out the_number);
+                is_hex = int.TryParse((int.Parse(newText, System.Globalization.NumberStyles.HexNumber)).ToString(), out the_number);
             }
             catch (Exception ex)
             {
@@ -140,17 +140,16 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             List<byte> message = new List<byte>();
             // Slave Address
             byte slaveAddress = Convert.ToByte(slaveAddressComboBox.Text);
-            // Despite its name this holds the start address, and shiftCode holds the coil count.
-            ushort functionCode = Convert.ToUInt16(readCoilsViewModel.StartAddress);
-            ushort shiftCode = Convert.ToUInt16(readCoilsViewModel.CoilCount);
+            ushort startAddress = Convert.ToUInt16(readCoilsViewModel.StartAddress);
+            ushort coilCount = Convert.ToUInt16(readCoilsViewModel.CoilCount);
             message.Add(slaveAddress);
 
             // Function code 1 reads coils.
             message.Add(Convert.ToByte(1));
             // Address and count are written high byte first, so they are reversed from
             // BitConverter's little-endian output; 2000 becomes 07 D0.
-            message.AddRange(BitConverter.GetBytes(functionCode).Reverse());
-            message.AddRange(BitConverter.GetBytes(shiftCode).Reverse());
+            message.AddRange(BitConverter.GetBytes(startAddress).Reverse());
+            message.AddRange(BitConverter.GetBytes(coilCount).Reverse());
             ushort CRC = Utils.CalculateModbusRTUCRC(message.ToArray());
             // The CRC goes on low byte first, unreversed, after all the other bytes.
             message.AddRange(BitConverter.GetBytes(CRC));
@@ -172,13 +171,13 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             List<byte> message = new List<byte>();
             // Slave Address
             byte slaveAddress = Convert.ToByte(slaveAddressComboBox.Text);
-            ushort functionCode = Convert.ToUInt16(readCoilsViewModel.StartAddress);
-            ushort shiftCode = Convert.ToUInt16(readCoilsViewModel.CoilCount);
+            ushort startAddress = Convert.ToUInt16(readCoilsViewModel.StartAddress);
+            ushort coilCount = Convert.ToUInt16(readCoilsViewModel.CoilCount);
             message.Add(slaveAddress);
 
             message.Add(Convert.ToByte(1));
-            message.AddRange(BitConverter.GetBytes(functionCode).Reverse());
-            message.AddRange(BitConverter.GetBytes(shiftCode).Reverse());
+            message.AddRange(BitConverter.GetBytes(startAddress).Reverse());
+            message.AddRange(BitConverter.GetBytes(coilCount).Reverse());
             ushort CRC = Utils.CalculateModbusRTUCRC(message.ToArray());
             message.AddRange(BitConverter.GetBytes(CRC));
             AutosendItemData autosendItemData = new AutosendItemData(message.ToArray(),

@@ -78,16 +78,16 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
         private void hexTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             if (sender is not TextBox target) { return; }
-            string ReturnValue = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
+            string newText = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
 
-            if (ReturnValue.Length == 0) { e.Handled = true; return; }
+            if (newText.Length == 0) { e.Handled = true; return; }
             int the_number = 0;
             bool is_hex;
             try
             {
                 // Hex text becomes an int via a round trip through a decimal string; values over
                 // 65535 are refused below, for example "10000" gives 65536.
-                is_hex = int.TryParse((int.Parse(ReturnValue, System.Globalization.NumberStyles.HexNumber)).ToString(), out the_number);
+                is_hex = int.TryParse((int.Parse(newText, System.Globalization.NumberStyles.HexNumber)).ToString(), out the_number);
             }
             catch (Exception ex)
             {
@@ -118,11 +118,11 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             if (sender is not TextBox target) { return; }
             // Checks the text the box would hold after this input, including replacement of a
             // selection.
-            string ReturnValue = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
+            string newText = target.Text.Remove(target.SelectionStart, target.SelectionLength).Insert(target.SelectionStart, e.Text);
 
             // Verify value is within the range  
             int value;
-            if (!int.TryParse(ReturnValue, out value))
+            if (!int.TryParse(newText, out value))
             { e.Handled = true; return; }
             if (value > 65535)
             { e.Handled = true; return; }
@@ -140,17 +140,15 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             List<byte> message = new List<byte>();
             // Slave Address
             byte slaveAddress = Convert.ToByte(slaveAddressComboBox.Text);
-            // Despite its name this holds the start address; shiftCode holds the input count from
-            // CoilCount.
-            ushort functionCode = Convert.ToUInt16(readDiscreteInputsViewModel.StartAddress);
-            ushort shiftCode = Convert.ToUInt16(readDiscreteInputsViewModel.CoilCount);
+            ushort startAddress = Convert.ToUInt16(readDiscreteInputsViewModel.StartAddress);
+            ushort inputCount = Convert.ToUInt16(readDiscreteInputsViewModel.CoilCount);
             message.Add(slaveAddress);
 
             // Function code 2 reads discrete inputs.
             message.Add(Convert.ToByte(2));
             // Reversed so the start address and count go out high byte first.
-            message.AddRange(BitConverter.GetBytes(functionCode).Reverse());
-            message.AddRange(BitConverter.GetBytes(shiftCode).Reverse());
+            message.AddRange(BitConverter.GetBytes(startAddress).Reverse());
+            message.AddRange(BitConverter.GetBytes(inputCount).Reverse());
             ushort CRC = Utils.CalculateModbusRTUCRC(message.ToArray());
             // The CRC is appended low byte first and covers the address, function code, start and
             // count.
@@ -173,13 +171,13 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             List<byte> message = new List<byte>();
             // Slave Address
             byte slaveAddress = Convert.ToByte(slaveAddressComboBox.Text);
-            ushort functionCode = Convert.ToUInt16(readDiscreteInputsViewModel.StartAddress);
-            ushort shiftCode = Convert.ToUInt16(readDiscreteInputsViewModel.CoilCount);
+            ushort startAddress = Convert.ToUInt16(readDiscreteInputsViewModel.StartAddress);
+            ushort inputCount = Convert.ToUInt16(readDiscreteInputsViewModel.CoilCount);
             message.Add(slaveAddress);
 
             message.Add(Convert.ToByte(2));
-            message.AddRange(BitConverter.GetBytes(functionCode).Reverse());
-            message.AddRange(BitConverter.GetBytes(shiftCode).Reverse());
+            message.AddRange(BitConverter.GetBytes(startAddress).Reverse());
+            message.AddRange(BitConverter.GetBytes(inputCount).Reverse());
             ushort CRC = Utils.CalculateModbusRTUCRC(message.ToArray());
             message.AddRange(BitConverter.GetBytes(CRC));
             AutoSendManager autoSendManager = AutoSendManager.GetInstance();
