@@ -68,7 +68,7 @@ internal static class RegisterProjection
             register => checked((ushort)register.data.DataAddress),
             register => register.data);
         // Start from each register's raw value; valid float pairs overwrite their two words below.
-        var register2 = sources.ToDictionary(
+        var words = sources.ToDictionary(
             register => register.Key,
             register => (ushort)register.Value.RegisterValue);
         var projected = new HashSet<ushort>();
@@ -90,8 +90,8 @@ internal static class RegisterProjection
                 continue;
             }
 
-            (register2[checked((ushort)pair.data.Register1.DataAddress)],
-                register2[checked((ushort)pair.data.Register2.DataAddress)]) =
+            (words[checked((ushort)pair.data.Register1.DataAddress)],
+                words[checked((ushort)pair.data.Register2.DataAddress)]) =
                 FloatWireCodec.Encode(pair.data.FloatValue, pair.data.CurrentEndianness);
             projected.Add(checked((ushort)first.DataAddress));
             projected.Add(checked((ushort)second.DataAddress));
@@ -103,11 +103,11 @@ internal static class RegisterProjection
         {
             if (register.Value.IsFloat && !projected.Contains(register.Key))
             {
-                register2.Remove(register.Key);
+                words.Remove(register.Key);
             }
         }
 
-        return register2;
+        return words;
     }
 
     /// <summary>

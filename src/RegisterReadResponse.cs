@@ -61,16 +61,16 @@ internal static class RegisterReadResponse
         foreach (var pair in floats)
         {
             // A pair with only one half inside the window still projects that half.
-            bool first = wanted.TryGetValue(pair.FirstAddress, out var low) && low.IsFloat;
-            bool second = wanted.TryGetValue(pair.SecondAddress, out var high) && high.IsFloat;
+            bool first = wanted.TryGetValue(pair.FirstAddress, out var firstRegister) && firstRegister.IsFloat;
+            bool second = wanted.TryGetValue(pair.SecondAddress, out var secondRegister) && secondRegister.IsFloat;
             if (!first && !second)
             {
                 continue;
             }
-            var (highWord, lowWord) = FloatWireCodec.Encode(pair.Value, byteOrder);
+            var (firstWord, secondWord) = FloatWireCodec.Encode(pair.Value, byteOrder);
             // Two pairs claiming the same address give exception 2.
-            if (first && !projected.TryAdd(pair.FirstAddress, highWord) ||
-                second && !projected.TryAdd(pair.SecondAddress, lowWord))
+            if (first && !projected.TryAdd(pair.FirstAddress, firstWord) ||
+                second && !projected.TryAdd(pair.SecondAddress, secondWord))
             {
                 return Exception(unitAddress, functionCode, 2);
             }

@@ -60,13 +60,13 @@ internal static class RtuProtocol
         {
             return false;
         }
-        var address = Word(request, 4);
+        var quantity = Word(request, 4);
         if (function is 1 or 2 or 3 or 4)
         {
             // The word at offset 4 is used as the quantity. For coils, 10 gives (10+7)/8 = 2
             // bytes; for registers it is quantity*2. Five more bytes cover unit, function, byte
             // count and CRC.
-            var bytes = function <= 2 ? (address + 7) / 8 : address * 2;
+            var bytes = function <= 2 ? (quantity + 7) / 8 : quantity * 2;
             return reply.Length == bytes + 5 && reply[2] == bytes;
         }
         // Write replies must echo the first six request bytes exactly.
