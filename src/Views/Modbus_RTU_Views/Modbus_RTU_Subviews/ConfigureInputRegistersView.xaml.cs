@@ -121,17 +121,16 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
 
     /// <summary>
-    /// Despite the constructor's parameter names, the first argument is the register count and the
-    /// second is the start address.
+    /// The first argument is the register count and the second is the start address.
     /// </summary>
     public class ConfigureInputRegistersEventArgs
     {
         public int RegisterCount;
         public int RegisterStartAddress;
-        public ConfigureInputRegistersEventArgs(int coilCount, int coilStartAddress)
+        public ConfigureInputRegistersEventArgs(int registerCount, int registerStartAddress)
         {
-            RegisterCount = coilCount;
-            RegisterStartAddress = coilStartAddress;
+            RegisterCount = registerCount;
+            RegisterStartAddress = registerStartAddress;
         }
     }
 }
