@@ -121,15 +121,11 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
         #region TextBoxInputDeclarations
         private bool IsMatch(string input)
         {
-            var regex = new Regex("^[0-9]*$");
-            var match = regex.IsMatch(input);
-            return match;
+            return Regex.IsMatch(input, "^[0-9]*$");
         }
         private bool IsMatchHex(string input)
         {
-            var regex = new Regex("^[0-9A-Fa-f]*$");
-            var match = regex.IsMatch(input);
-            return match;
+            return Regex.IsMatch(input, "^[0-9A-Fa-f]*$");
         }
 
         private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -243,10 +239,9 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             if (!ConfigurationRange.Sequence(this, requestedAddresses, 123))
                 return;
 
-            List<HoldingRegisterItemView>? itemsToAddOrderByName2 = null;
             if (registers.Count > 0)
             {
-                List<HoldingRegisterItemView> itemsToAddOrderByName = registers.ToList();
+                List<HoldingRegisterItemView> mergedRegisters = registers.ToList();
 
                 // New items are added only to a copy, so the length and sequence checks can run on
                 // the merged set before the list the user sees is changed.
@@ -258,23 +253,22 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
                         {
                             Cursor = Cursors.Hand,
                         };
-                        itemsToAddOrderByName.Add(newHoldingRegisterView);
+                        mergedRegisters.Add(newHoldingRegisterView);
                     }
                 }
-                itemsToAddOrderByName.Sort((x, y) =>
+                mergedRegisters.Sort((x, y) =>
                 {
                     int valA = x.data.DataAddress;
                     int valB = y.data.DataAddress;
                     return valA.CompareTo(valB);
                 });
-                itemsToAddOrderByName2 = itemsToAddOrderByName;
 
-                if (itemsToAddOrderByName2.Count > 123)
+                if (mergedRegisters.Count > 123)
                 {
                     WorkspaceMessageBox.Show(this, "Use at most 123 registers. Reduce the range and try again.", "Request range", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
-                if(!AreRegistersSequential(itemsToAddOrderByName2))
+                if(!AreRegistersSequential(mergedRegisters))
                 {
                     WorkspaceMessageBox.Show(this, "Keep consecutive addresses in this write request. Adjust the selection or range, then try again.", "Request range", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -321,7 +315,6 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
                 return;
             }
             bool show = false;
-            List<HoldingRegisterItemView> itemsToDeleteSorted;
             foreach (HoldingRegisterItemView item in itemsToDelete)
             {
                 if (item.data.IsFloat)
@@ -359,12 +352,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             {
                 return;
             }
-            itemsToDeleteSorted = new();
             foreach (HoldingRegisterItemView item in itemsToDelete)
-            {
-                itemsToDeleteSorted.Add(item);
-            }
-            foreach (HoldingRegisterItemView item in itemsToDeleteSorted)
             {
                 registers.Remove(item);
             }
@@ -431,13 +419,13 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             // out shorter than its byte count says.
             void handleFloat(HoldingRegisterItemView item)
             {
-                FloatDataView? as2 = floats.FirstOrDefault(x => x.data.Register1.DataAddress == item.data.DataAddress);
-                if (as2 != null) // FLOAT PAIR FOUND
+                FloatDataView? pair = floats.FirstOrDefault(x => x.data.Register1.DataAddress == item.data.DataAddress);
+                if (pair != null) // FLOAT PAIR FOUND
                 {
                     // BitConverter gives the float in host order (little-endian here), so
                     // floatBytes[3] is the most significant byte. Each case below rearranges from
                     // that order.
-                    byte[] floatBytes = BitConverter.GetBytes((float)as2.data.FloatValue);
+                    byte[] floatBytes = BitConverter.GetBytes(pair.data.FloatValue);
                     byte[] swappedBytes = new byte[4];
                     switch (endiannnessDataHolder.ByteOrderEnum)
                     {
@@ -535,8 +523,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
 
         private void markAsFloatButton_Click(object sender, RoutedEventArgs e)
         {
-            var window = this;
-            if (window == null || registersListView.SelectedItems.Count == 0 || !ConfigurationRange.Commit(window))
+            if (registersListView.SelectedItems.Count == 0 || !ConfigurationRange.Commit(this))
                 return;
 
             var reservedPairs = RegisterProjection.Reserve(
@@ -544,7 +531,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
                 endiannnessDataHolder.ByteOrderEnum);
             if (reservedPairs == null)
             {
-                WorkspaceMessageBox.Show(window, "Select an even number of unreserved registers, with consecutive addresses in each pair.", "Float reservation", MessageBoxButton.OK, MessageBoxImage.None);
+                WorkspaceMessageBox.Show(this, "Select an even number of unreserved registers, with consecutive addresses in each pair.", "Float reservation", MessageBoxButton.OK, MessageBoxImage.None);
                 return;
             }
 
@@ -590,16 +577,16 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             }
             foreach (FloatDataView item in floatRegistersListView.SelectedItems.Cast<FloatDataView>().ToList())
             {
-                FloatDataView? as2 = floats.FirstOrDefault(x => x.data.Register1.DataAddress == item.data.Register1.DataAddress);
-                if (as2 != null)
+                FloatDataView? pair = floats.FirstOrDefault(x => x.data.Register1.DataAddress == item.data.Register1.DataAddress);
+                if (pair != null)
                 {
                     // Revoking clears the float flag on both registers and resets their values to
                     // zero. They then go out as plain words holding 0.
-                    floats.Remove(as2);
-                    as2.data.Register1.IsFloat = false;
-                    as2.data.Register2.IsFloat = false;
-                    as2.data.Register1.RegisterValue = 0;
-                    as2.data.Register2.RegisterValue = 0;
+                    floats.Remove(pair);
+                    pair.data.Register1.IsFloat = false;
+                    pair.data.Register2.IsFloat = false;
+                    pair.data.Register1.RegisterValue = 0;
+                    pair.data.Register2.RegisterValue = 0;
 
                 }
             }
@@ -619,10 +606,10 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews
             List<byte> command = new();
             void handleFloat(HoldingRegisterItemView item)
             {
-                FloatDataView? as2 = floats.FirstOrDefault(x => x.data.Register1.DataAddress == item.data.DataAddress);
-                if (as2 != null) // FLOAT PAIR FOUND
+                FloatDataView? pair = floats.FirstOrDefault(x => x.data.Register1.DataAddress == item.data.DataAddress);
+                if (pair != null) // FLOAT PAIR FOUND
                 {
-                    byte[] floatBytes = BitConverter.GetBytes((float)as2.data.FloatValue);
+                    byte[] floatBytes = BitConverter.GetBytes(pair.data.FloatValue);
                     byte[] swappedBytes = new byte[4];
                     switch (endiannnessDataHolder.ByteOrderEnum)
                     {
