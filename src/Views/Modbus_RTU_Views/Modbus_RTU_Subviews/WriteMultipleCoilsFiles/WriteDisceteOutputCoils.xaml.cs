@@ -115,8 +115,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews.WriteMultiple
             }
 
             List<byte> writeMultipleCoilSend = new List<byte>();
-            byte sa = byte.Parse(slaveAddressComboBox.Text);
-            writeMultipleCoilSend.Add(sa);
+            byte slaveAddress = byte.Parse(slaveAddressComboBox.Text);
+            writeMultipleCoilSend.Add(slaveAddress);
             writeMultipleCoilSend.Add(0x0F);
             // The frame's start address is the first coil's, so coils must stay sorted ascending
             // and contiguous; the Sequence check above and the ordering in the add handler keep
@@ -283,15 +283,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews.WriteMultiple
                 MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No) return;
 
 
-            List<BitDataView> itemsToBeRemoved = new List<BitDataView>();
-
-
             foreach (BitDataView item in selectedItems)
-            {
-                itemsToBeRemoved.Add(item);
-            }
-
-            foreach (BitDataView item in itemsToBeRemoved)
             {
                 coils.Remove(item);
             }
@@ -337,8 +329,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews.WriteMultiple
             List<byte> writeMultipleCoilSend = new List<byte>();
             // Same frame as the Send path, but stored for automatic resending instead of being
             // queued once.
-            var sa = byte.Parse(slaveAddressComboBox.Text);
-            writeMultipleCoilSend.Add(sa);
+            var slaveAddress = byte.Parse(slaveAddressComboBox.Text);
+            writeMultipleCoilSend.Add(slaveAddress);
             writeMultipleCoilSend.Add(0x0F);
             ushort dataAddress = (ushort)coils.First().data.DataAddress;
             writeMultipleCoilSend.AddRange(BitConverter.GetBytes(dataAddress).Reverse());
@@ -349,7 +341,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views.Modbus_RTU_Subviews.WriteMultiple
             ushort crc16 = Utils.CalculateModbusRTUCRC(writeMultipleCoilSend.ToArray());
             writeMultipleCoilSend.AddRange(BitConverter.GetBytes(crc16));
 
-            AutosendItemData itemData = new AutosendItemData(writeMultipleCoilSend.ToArray(), "Write Coils (15)", sa);
+            AutosendItemData itemData = new AutosendItemData(writeMultipleCoilSend.ToArray(), "Write Coils (15)", slaveAddress);
             AutoSendManager.GetInstance().AutosendItemsCollection.Add(itemData);
         }
     }
