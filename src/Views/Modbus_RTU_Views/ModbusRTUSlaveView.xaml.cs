@@ -62,14 +62,13 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
             PopulateSpeedItems();
 
             DataBitsComboBox.ItemsSource = serialManager.dataBitItems;
-            DataBitsComboBox.SelectedIndex = 1;
+            DataBitsComboBox.SelectedIndex = (int)SerialManager.AvailableDataBitValues.dataBits_8;
 
             ParityComboBox.ItemsSource = serialManager.paritySelections;
-            // Index 2 selects Parity.Even in the switch used at connect time.
-            ParityComboBox.SelectedIndex = 2;
+            ParityComboBox.SelectedIndex = (int)SerialManager.RTUParity.parity_even;
 
             StopBitsComboBox.ItemsSource = serialManager.stopBitsSelections;
-            StopBitsComboBox.SelectedIndex = 0;
+            StopBitsComboBox.SelectedIndex = (int)SerialManager.RTUStopBits.stopBits_one;
 
             const string RefreshImageUri = "pack://application:,,,/Images/refresh.png";
             refreshButtonImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(RefreshImageUri));
@@ -262,9 +261,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                         "Select a serial port");
                     return;
                 }
-                // Index 1 maps to 8 data bits and index 2 maps to 1.5 stop bits in the switches
-                // below. Only 8 data bits with one or two stop bits may connect.
-                if (DataBitsComboBox.SelectedIndex != 1 || StopBitsComboBox.SelectedIndex == 2)
+                // Only 8 data bits with one or two stop bits may connect.
+                if (DataBitsComboBox.SelectedIndex != (int)SerialManager.AvailableDataBitValues.dataBits_8 || StopBitsComboBox.SelectedIndex == (int)SerialManager.RTUStopBits.stopBits_one_and_half)
                 {
                     WorkspaceMessageBox.Show(
                         this,
@@ -290,22 +288,22 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                             }
                             modbusRTUSlave.serialPort.DataBits = DataBitsComboBox.SelectedIndex switch
                             {
-                                0 => 7,
-                                1 => 8,
+                                (int)SerialManager.AvailableDataBitValues.dataBits_7 => 7,
+                                (int)SerialManager.AvailableDataBitValues.dataBits_8 => 8,
                                 _ => 8
                             };
                             modbusRTUSlave.serialPort.Parity = ParityComboBox.SelectedIndex switch
                             {
-                                0 => Parity.None,
-                                1 => Parity.Odd,
-                                2 => Parity.Even,
+                                (int)SerialManager.RTUParity.parity_none => Parity.None,
+                                (int)SerialManager.RTUParity.parity_odd => Parity.Odd,
+                                (int)SerialManager.RTUParity.parity_even => Parity.Even,
                                 _ => Parity.None
                             };
                             modbusRTUSlave.serialPort.StopBits = StopBitsComboBox.SelectedIndex switch
                             {
-                                0 => StopBits.One,
-                                1 => StopBits.Two,
-                                2 => StopBits.OnePointFive,
+                                (int)SerialManager.RTUStopBits.stopBits_one => StopBits.One,
+                                (int)SerialManager.RTUStopBits.stopBits_two => StopBits.Two,
+                                (int)SerialManager.RTUStopBits.stopBits_one_and_half => StopBits.OnePointFive,
                                 _ => StopBits.One
                             };
                         }
