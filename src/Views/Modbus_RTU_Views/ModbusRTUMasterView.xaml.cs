@@ -382,7 +382,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
         // Refresh button click
         private void RefreshSerialPortsButton_Click(object sender, RoutedEventArgs e)
         {
-            serialManager.RefreshSerialPortsAsync(); ;
+            serialManager.RefreshSerialPortsAsync();
             UpdatePortPicker();
         }
 
@@ -462,7 +462,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                         SerialManager.SerialPortItem? currentPortItemSelected = SerialPortsComboBox.SelectedItem as SerialManager.SerialPortItem;
                         if (currentPortItemSelected != null)
                         {
-                            serialManager.MasterSerialPort = new SerialPort(currentPortItemSelected.PortName.ToString());
+                            serialManager.MasterSerialPort = new SerialPort(currentPortItemSelected.PortName);
 
                             SerialManager.SpeedItem? currentSelectedSpeed = SerialPortSpeedComboBox.SelectedItem as SerialManager.SpeedItem;
                             if (currentSelectedSpeed != null)

@@ -126,8 +126,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                     connectedTextBlock.Text = "Connected";
                     // Colors come from the shared workspace theme resources, so they follow the
                     // active theme.
-                    connectedTextBlock.Foreground = (Brush)(SolidColorBrush)FindResource("WorkspaceSuccess");
-                    connectButton.BorderBrush = (Brush)(SolidColorBrush)FindResource("WorkspaceAccent");
+                    connectedTextBlock.Foreground = (Brush)FindResource("WorkspaceSuccess");
+                    connectButton.BorderBrush = (Brush)FindResource("WorkspaceAccent");
                     connectButton.BorderThickness = new Thickness(1);
                 }
                 else
@@ -136,8 +136,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                     connectButton.Content = "Connect";
                     connectionIndicatorStackPanel.Visibility = Visibility.Visible;
                     connectedTextBlock.Text = "Disconnected";
-                    connectedTextBlock.Foreground = (Brush)(SolidColorBrush)FindResource("WorkspaceMuted");
-                    connectButton.BorderBrush = (Brush)(SolidColorBrush)FindResource("WorkspaceLine");
+                    connectedTextBlock.Foreground = (Brush)FindResource("WorkspaceMuted");
+                    connectButton.BorderBrush = (Brush)FindResource("WorkspaceLine");
                     connectButton.BorderThickness = new Thickness(1);
                 }
             }
@@ -147,8 +147,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                 connectButton.Content = "Connect";
                 connectionIndicatorStackPanel.Visibility = Visibility.Visible;
                 connectedTextBlock.Text = "Disconnected";
-                connectedTextBlock.Foreground = (Brush)(SolidColorBrush)FindResource("WorkspaceMuted");
-                connectButton.BorderBrush = (Brush)(SolidColorBrush)FindResource("WorkspaceLine");
+                connectedTextBlock.Foreground = (Brush)FindResource("WorkspaceMuted");
+                connectButton.BorderBrush = (Brush)FindResource("WorkspaceLine");
                 connectButton.BorderThickness = new Thickness(1);
             }
             UpdatePortPicker();
@@ -281,7 +281,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
                             // A new SerialPort is created on every connect. The settings below map
                             // combo indexes to values, and unknown indexes fall back to 8 data
                             // bits, no parity and one stop bit.
-                            modbusRTUSlave.serialPort = new SerialPort(selectedItem.PortName.ToString());
+                            modbusRTUSlave.serialPort = new SerialPort(selectedItem.PortName);
                             if (SerialPortSpeedComboBox.SelectedItem is SerialManager.SpeedItem speedItem)
                             {
                                 modbusRTUSlave.serialPort.BaudRate = speedItem.Speed;
@@ -415,7 +415,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
             {
                 var coil = (BitDataView)register;
                 // Each selected coil flips between 0 and 1. Any nonzero value becomes 0.
-                coil.data.CoilValue = coil.data.CoilValue == 0 ? (byte)1 : (byte)0;
+                coil.data.CoilValue = coil.data.CoilValue == 0 ? 1 : 0;
             }
         }
 
@@ -584,7 +584,7 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
             foreach (var register in discreteInputsListview.SelectedItems)
             {
                 var coil = (BitDataView)register;
-                coil.data.CoilValue = coil.data.CoilValue == 0 ? (byte)1 : (byte)0;
+                coil.data.CoilValue = coil.data.CoilValue == 0 ? 1 : 0;
             }
         }
 
