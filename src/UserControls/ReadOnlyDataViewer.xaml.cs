@@ -537,7 +537,7 @@ namespace Serial_Wizard.UserControls
 
         private void viewFloatHelpButton_Click(object sender, RoutedEventArgs e)
         {
-            EntryWindowPolicy.ShowOnCaller(new FloatHelpView(0), this);
+            EntryWindowPolicy.ShowOnCaller(new FloatHelpView(FloatHelpView.FloatHelpViewType.ContinuousFloatRegisters), this);
         }
 
         private void markSelectedInputRegistersAsFloatButton_Click(object sender, RoutedEventArgs e)
@@ -650,12 +650,12 @@ namespace Serial_Wizard.UserControls
 
         private void viewInputRegistersEntryFloatHelpButton_Click(object sender, RoutedEventArgs e)
         {
-            EntryWindowPolicy.ShowOnCaller(new FloatHelpView(1), this);
+            EntryWindowPolicy.ShowOnCaller(new FloatHelpView(FloatHelpView.FloatHelpViewType.ContinuousFloatRegistersHelp), this);
         }
 
         private void viewHoldingRegistersEntryFloatHelpButton_Click(object sender, RoutedEventArgs e)
         {
-            EntryWindowPolicy.ShowOnCaller(new FloatHelpView(1), this);
+            EntryWindowPolicy.ShowOnCaller(new FloatHelpView(FloatHelpView.FloatHelpViewType.ContinuousFloatRegistersHelp), this);
         }
 
         /// <summary>

@@ -851,8 +851,8 @@ namespace Serial_Wizard.Views.Modbus_RTU_Views
 
         private void viewFloatHelpButton_Click(object sender, RoutedEventArgs e)
         {
-            // One help view serves both float tabs. It is always opened with argument 0.
-            EntryWindowPolicy.ShowOnCaller(new HelpDocuments.FloatHelpView(0), this);
+            // One help view serves both float tabs.
+            EntryWindowPolicy.ShowOnCaller(new HelpDocuments.FloatHelpView(HelpDocuments.FloatHelpView.FloatHelpViewType.ContinuousFloatRegisters), this);
         }
 
         private void revokeInputRegisterFloatButton_Click(object sender, RoutedEventArgs e)
