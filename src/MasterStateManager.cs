@@ -16,7 +16,7 @@ namespace Serial_Wizard
 
 		public ushort registerCount;
 
-		public MasterStateManager.State_t State;
+		public State_t State;
 
 		public List<byte> lastCommandBytes = new List<byte>();
 
@@ -24,12 +24,11 @@ namespace Serial_Wizard
 		{
 			// Lazy creation without a lock, so two threads calling first at the same moment could
 			// each build an instance.
-			bool flag = MasterStateManager.masterStateManagerInstance == null;
-			if (flag)
+			if (masterStateManagerInstance == null)
 			{
-				MasterStateManager.masterStateManagerInstance = new MasterStateManager();
+				masterStateManagerInstance = new MasterStateManager();
 			}
-			return MasterStateManager.masterStateManagerInstance;
+			return masterStateManagerInstance;
 		}
 
 		private MasterStateManager()

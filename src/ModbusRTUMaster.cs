@@ -16,9 +16,7 @@ namespace Serial_Wizard
 
 		public static ModbusRTUMaster GetInstance()
 		{
-			var result = modbusRTUMasterInstance ?? (modbusRTUMasterInstance = new ModbusRTUMaster());
-
-			return result;
+			return modbusRTUMasterInstance ??= new ModbusRTUMaster();
 		}
 
 		public bool EnableAutoScroll

@@ -25,19 +25,17 @@ namespace Serial_Wizard.HelpDocuments
             // Every index other than 0 gets the register-pair title, including ones that fall to
             // the default case.
             Title = HelpIndex == 0 ? "Floating-point values" : "Reserving register pairs";
-            string filePathTemp = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             switch (HelpIndex)
             {
                 case 0:
                     // Paths are joined with a literal backslash under the roaming application data
                     // folder.
-                    string filePathFloat = filePathTemp + @"\Modbus RTU Maestro\float.rtf";
-                    DisplayRtfFile(filePathFloat);
+                    DisplayRtfFile(applicationData + @"\Modbus RTU Maestro\float.rtf");
                     break;
 
                 case 1:
-                    string filePathFloat2 = filePathTemp + @"\Modbus RTU Maestro\HandlingFloatingPointNumbers.rtf";
-                    DisplayRtfFile(filePathFloat2);
+                    DisplayRtfFile(applicationData + @"\Modbus RTU Maestro\HandlingFloatingPointNumbers.rtf");
                     break;
 
                 default:
